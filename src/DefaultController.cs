@@ -1,0 +1,4 @@
+using System.Web.Http;
+public class DefaultController : ApiController
+{
+}

@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using System.Web.Http;
+using System.Net;
+using System.Net.Http;
+
+public class LogCreateController : ApiController
+{   
+    public HttpResponseMessage CreateLog([FromBody] RequestBody body)
+    {
+        DateTime loghour;
+        DateTime.TryParse(body.LogDate, out loghour);
+        string basePath = ApiTools.GetApiPath(body.FirmaId);
+        string logPath = ApiTools.GetResourcePath(basePath, body.Istek);
+
+        ApiTools.ApiDeviceInfoKontrol(basePath, body.AppId);
+
+        string logFile =  string.Format("{0:yyMMddHHmmss}Ref={1}", loghour, body.LogRef);
+        string fullpath = Path.Combine(logPath, logFile);
+
+        ApiTools.WriteLog(fullpath, body.Content);
+
+        return Request.CreateResponse(HttpStatusCode.OK);
+    }
+
+}
