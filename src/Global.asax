@@ -1,0 +1,1 @@
+<%@ Application Inherits="GlobalAsax" Language="C#" %>
