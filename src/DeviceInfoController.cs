@@ -57,9 +57,9 @@ public static class ApiTools
      }
      public static string GetApiPath(string firmaId) {
          string resources_mainfolder;
-         resources_mainfolder = Path.Combine(IsWebApi ? "Api_Resources" : "resources", firmaId);
+         resources_mainfolder = IsWebApi ? "Api_Resources" : "resources";
 
-         string filePath = GetMapPath("~/" + resources_mainfolder);
+         string filePath = GetSafePath(GetMapPath("~/" + resources_mainfolder), firmaId);
 
          if (!Directory.Exists(filePath)) {
              if (IsWebApi) throw new Exception("Firma Api Anahtarı Kayıtlı Değil!");
@@ -69,7 +69,7 @@ public static class ApiTools
          return filePath;
      }
     public static string GetResourcePath(string basePath, string resource) {
-        string filePath = Path.Combine(basePath, resource);
+        string filePath = GetSafePath(basePath, resource);
 
         if (!Directory.Exists(filePath))
             Directory.CreateDirectory(filePath);
@@ -80,8 +80,16 @@ public static class ApiTools
     {
         string filePath = GetResourcePath(basePath, "deviceinfo");
 
-        string fullpath = Path.Combine(filePath, deviceId);
+        string fullpath = GetSafePath(filePath, deviceId);
         if (!File.Exists(fullpath)) File.WriteAllText(fullpath, "");
+    }
+    public static string GetSafePath(string basePath, string name)
+    {
+        string fullpath = Path.GetFullPath(Path.Combine(basePath, name));
+        if (!fullpath.StartsWith(Path.GetFullPath(basePath) + Path.DirectorySeparatorChar))
+            throw new Exception("Geçersiz Dosya Yolu!");
+
+        return fullpath;
     }
     public static string GetControllerName(object sender)
     {

@@ -16,7 +16,7 @@ public class LogCreateController : ApiController
         ApiTools.ApiDeviceInfoKontrol(basePath, body.AppId);
 
         string logFile =  string.Format("{0:yyMMddHHmmss}Ref={1}", loghour, body.LogRef);
-        string fullpath = Path.Combine(logPath, logFile);
+        string fullpath = ApiTools.GetSafePath(logPath, logFile);
 
         ApiTools.WriteLog(fullpath, body.Content);
 

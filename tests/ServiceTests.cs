@@ -26,9 +26,9 @@ public class Service : IDisposable
             Assert.True(DateTime.Now < stop, "timed out");
     }
 
-    public HttpResponseMessage Post(string firmaId, string logRef, string content)
+    public HttpResponseMessage Post(string firmaId, string logRef, string content, string istek = "log", string appId = "app1")
     {
-        var body = new JObject { ["AppId"] = "app1", ["FirmaId"] = firmaId, ["Istek"] = "log", ["LogRef"] = logRef, ["LogDate"] = "2026-12-10 12:34:56", ["Content"] = content };
+        var body = new JObject { ["AppId"] = appId, ["FirmaId"] = firmaId, ["Istek"] = istek, ["LogRef"] = logRef, ["LogDate"] = "2026-12-10 12:34:56", ["Content"] = content };
         return Client.PostAsync("LogCreate", new StringContent(body.ToString(), Encoding.UTF8, "application/json")).Result;
     }
 
@@ -53,6 +53,8 @@ public class ServiceTests : IClassFixture<Service>
         Assert.Equal(HttpStatusCode.OK, service.Post(firma, "1", "first").StatusCode);
         service.Post(firma, "2", "second");
         service.Post(firma, "1", "again");
+        foreach (var outside in new[] { service.Post(firma + "/..", "1", "x"), service.Post(firma, "/../../1", "x"), service.Post(firma, "1", "x", "../x"), service.Post(firma, "1", "x", "log", "../x") })
+            Assert.Equal(HttpStatusCode.InternalServerError, outside.StatusCode);
 
         Assert.Equal("first", Log("resources", "1"));
         Assert.Equal("second", Log("resources", "2"));
