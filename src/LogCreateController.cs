@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Web.Http;
 using System.Net;
 using System.Net.Http;
