@@ -56,8 +56,7 @@ public static class ApiTools
          File.WriteAllText(fullpath, jsonContent);
      }
      public static string GetApiPath(string firmaId) {
-         string resources_mainfolder;
-         resources_mainfolder = IsWebApi ? "Api_Resources" : "resources";
+         string resources_mainfolder = IsWebApi ? "Api_Resources" : "resources";
 
          string filePath = GetSafePath(GetMapPath("~/" + resources_mainfolder), firmaId);
 
