@@ -8,7 +8,7 @@ using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-// Starts the service with the README's start command, and ends its process group afterwards.
+// Starts the service with the README's start command, waits for its own answer (not nginx's 502), and ends its process group afterwards.
 public class Service : IDisposable
 {
     public static readonly string Site = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../src"));
@@ -17,7 +17,7 @@ public class Service : IDisposable
 
     public Service()
     {
-        Until(() => { try { return Client.GetAsync("DeviceInfo").Result != null; } catch { return false; } });
+        Until(() => { try { return Client.GetAsync("DeviceInfo").Result.StatusCode == HttpStatusCode.InternalServerError; } catch { return false; } });
     }
 
     public static void Until(Func<bool> done)
